@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks whether a unit is player-controlled or a bot; movement and the spirit transfer both check
+/// it.
+/// </summary>
+public class PlayerStateManager : MonoBehaviour
+{
+    public enum State
+    {
+        playable,
+        bot
+    }
+
+    public State state = State.playable;
+}
