@@ -147,7 +147,7 @@ public class BotActions2D : MonoBehaviour
     {
         // A dead bot returns before everything else, so it neither moves nor spawns dust; its
         // velocity is left as it was.
-        if (psm != null && psm.state == PlayerStateManager.PlayerState.Dead) return;
+        if (psm != null && psm.state == PlayerStateManager.State.Dead) return;
 
         // Dust and footsteps run before the isActive check, so an inactive bot still leaves dust
         // for the frame in which its old velocity is above the movement threshold.

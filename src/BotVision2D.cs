@@ -41,7 +41,7 @@ public class BotVision2D : MonoBehaviour
     {
         // While the attached state is Menu, checks stop and visibleTargets keeps its last
         // contents.
-        if (psm != null && psm.state == PlayerStateManager.PlayerState.Menu)
+        if (psm != null && psm.state == PlayerStateManager.State.Menu)
         {
             return;
         }

@@ -9,7 +9,10 @@ public class PlayerStateManager : MonoBehaviour
     public enum State
     {
         playable,
-        bot
+        bot,
+        Menu,
+        Dead,
+        Stiking
     }
 
     public State state = State.playable;
