@@ -27,7 +27,6 @@ namespace UnityEngine
 
         internal Vector2 center => transform.position;
         internal abstract bool OverlapsCircle(Vector2 point, float radius);
-        internal abstract bool Contains(Vector2 point);
         // Distance along a unit direction to where the ray enters the collider, or null.
         internal abstract float? Enter(Vector2 origin, Vector2 direction);
 
@@ -46,7 +45,6 @@ namespace UnityEngine
         public float radius = 0.5f;
 
         internal override bool OverlapsCircle(Vector2 point, float r) => Vector2.Distance(center, point) < radius + r;
-        internal override bool Contains(Vector2 point) => Vector2.Distance(center, point) < radius;
 
         internal override float? Enter(Vector2 origin, Vector2 direction)
         {
@@ -71,7 +69,7 @@ namespace UnityEngine
             return Vector2.Distance(closest, point) < r;
         }
 
-        internal override bool Contains(Vector2 p) => p.x > min.x && p.x < max.x && p.y > min.y && p.y < max.y;
+        bool Contains(Vector2 p) => p.x > min.x && p.x < max.x && p.y > min.y && p.y < max.y;
 
         internal override float? Enter(Vector2 origin, Vector2 direction)
         {
@@ -151,6 +149,7 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
+            List<Collider2D> solid = Colliders().Where(c => !c.isTrigger).ToList();
             foreach (Rigidbody2D body in Host.Active().SelectMany(go => go.components).OfType<Rigidbody2D>().ToList())
             {
                 Vector2 from = body.position, to = body.moveTarget ?? from + body.linearVelocity * dt;
@@ -159,7 +158,7 @@ namespace UnityEngine
                 foreach (Vector2 step in new[] { to, new Vector2(to.x, from.y), new Vector2(from.x, to.y), from })
                 {
                     body.position = step;
-                    if (!Blocked(body)) break;
+                    if (!Blocked(body, solid)) break;
                 }
             }
 
@@ -175,11 +174,10 @@ namespace UnityEngine
             touching.UnionWith(now);
         }
 
-        static bool Blocked(Rigidbody2D body)
+        static bool Blocked(Rigidbody2D body, List<Collider2D> solid)
         {
-            var own = body.gameObject.components.OfType<Collider2D>().Where(c => c.enabled && !c.isTrigger).ToList();
-            return own.Count > 0 && Colliders().Any(other => !other.isTrigger && other.gameObject != body.gameObject
-                && own.Any(c => c.Overlaps(other)));
+            var own = solid.Where(c => c.gameObject == body.gameObject).ToList();
+            return own.Count > 0 && solid.Any(other => other.gameObject != body.gameObject && own.Any(c => c.Overlaps(other)));
         }
     }
 }
