@@ -288,8 +288,10 @@ public class BotActions2D : MonoBehaviour
         float distance = Vector2.Distance(start, targetPosition);
 
         // Any collider on obstacleMask along the segment blocks the point. With the default mask
-        // of -1 that includes every layer, the bot's own colliders and the player's among them.
-        RaycastHit2D hit = Physics2D.Raycast(start, direction, distance, obstacleMask);
+        // of -1 that includes every layer, the player's among them; the bot's own collider, which
+        // holds the start, does not count.
+        RaycastHit2D hit = System.Array.Find(Physics2D.RaycastAll(start, direction, distance, obstacleMask),
+            h => h.collider.gameObject != gameObject);
 
         if (hit.collider != null)
             return false;
@@ -427,8 +429,10 @@ public class BotActions2D : MonoBehaviour
                 Mathf.Sin(testAngle * Mathf.Deg2Rad)
             );
 
-            // A direction counts as open if nothing on obstacleAvoidMask lies within 1 unit.
-            if (Physics2D.Raycast(transform.position, testDirection, 1f, obstacleAvoidMask).collider == null)
+            // A direction counts as open if nothing on obstacleAvoidMask but the bot itself lies
+            // within 1 unit.
+            if (System.Array.Find(Physics2D.RaycastAll(transform.position, testDirection, 1f, obstacleAvoidMask),
+                h => h.collider.gameObject != gameObject).collider == null)
             {
                 escapeDirection = testDirection;
                 escapeAngle = testAngle;
@@ -484,13 +488,14 @@ public class BotActions2D : MonoBehaviour
     }
 
     /// <summary>
-    /// Uses the bot's current world facing, with a 0.5-unit ray. Hits tagged Player or Enemy do not
-    /// count as blocking.
+    /// Uses the bot's current world facing, with a 0.5-unit ray that passes over the bot's own
+    /// collider. Hits tagged Player or Enemy do not count as blocking.
     /// </summary>
     private bool IsPositionBlocked()
     {
         Vector2 currentForward = GetForwardDirection();
-        RaycastHit2D hit = Physics2D.Raycast(transform.position, currentForward, 0.5f, obstacleAvoidMask);
+        RaycastHit2D hit = System.Array.Find(Physics2D.RaycastAll(transform.position, currentForward, 0.5f, obstacleAvoidMask),
+            h => h.collider.gameObject != gameObject);
 
         if (hit.collider != null && !hit.collider.CompareTag("Player") && !hit.collider.CompareTag("Enemy"))
         {

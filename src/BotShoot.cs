@@ -393,15 +393,13 @@ public class BotShoot : MonoBehaviour
     void CheckHit(Vector2 origin, Vector2 direction, int index)
     {
         // Starts 0.1 back along the ray and runs 0.1 farther, so the full shootRange is still
-        // covered from the original origin.
-        RaycastHit2D hit = Physics2D.Raycast(origin - direction * 0.1f, direction, shootRange + 0.1f);
+        // covered from the original origin. The bot's own collider, which holds the start, is
+        // passed over: the nearest other hit counts.
+        RaycastHit2D hit = System.Array.Find(Physics2D.RaycastAll(origin - direction * 0.1f, direction, shootRange + 0.1f),
+            h => h.collider.gameObject != gameObject);
 
         if (hit.collider != null)
         {
-            // If the first thing hit is the bot itself, the whole shot does nothing.
-            if (hit.collider.gameObject == gameObject)
-                return;
-
             SpawnHitEffect(hit, origin);
 
             if (hit.collider.CompareTag("Player"))
@@ -465,13 +463,15 @@ public class BotShoot : MonoBehaviour
         lr.endWidth = 0.03f;
         lr.startColor = sniperRayColor;
         lr.endColor = new Color(sniperRayColor.r, sniperRayColor.g, sniperRayColor.b, 0f);
-        // A new material is made for every ray and is not destroyed along with the object.
-        lr.material = new Material(Shader.Find("Sprites/Default"));
+        // A new material is made for every ray and is destroyed along with the object.
+        Material material = new Material(Shader.Find("Sprites/Default"));
+        lr.material = material;
 
         lr.SetPosition(0, new Vector3(start.x, start.y, 0));
         lr.SetPosition(1, new Vector3(end.x, end.y, 0));
 
         yield return new WaitForSeconds(sniperRayDuration);
+        Destroy(material);
         Destroy(go);
     }
 

@@ -79,10 +79,10 @@ public class BotVision2D : MonoBehaviour
 
         if (targetsInRadius.Length == 0)
         {
-            // An empty circle still has to report every previously seen target as lost;
-            // previousTargets is left as it was, so the next non-empty check repeats those losses
-            // and re-reports detections.
+            // An empty circle still has to report every previously seen target as lost, and then
+            // forgets them so they are reported once.
             CheckLostTargets(currentTargets);
+            previousTargets = currentTargets;
             return;
         }
 

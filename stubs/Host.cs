@@ -181,7 +181,7 @@ namespace UnityEngine
                 component.gameObject.components.Remove(component);
                 return;
             }
-            var go = (GameObject)obj;
+            if (obj is not GameObject go) return;
             foreach (Transform child in go.transform.children.ToList()) Kill(child.gameObject);
             foreach (Component c in go.components) c.destroyed = true;
             go.transform.parent?.children.Remove(go.transform);

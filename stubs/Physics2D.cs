@@ -27,7 +27,7 @@ namespace UnityEngine
 
         internal Vector2 center => transform.position;
         internal abstract bool OverlapsCircle(Vector2 point, float radius);
-        // Distance along a unit direction to where the ray enters the collider, or null.
+        // Distance along a unit direction to where the ray enters the collider (0 from inside it), or null.
         internal abstract float? Enter(Vector2 origin, Vector2 direction);
 
         internal bool Overlaps(Collider2D other)
@@ -50,7 +50,8 @@ namespace UnityEngine
         {
             Vector2 m = origin - center;
             float b = Vector2.Dot(m, direction), c = Vector2.Dot(m, m) - radius * radius, disc = b * b - c;
-            if (c < 0 || disc < 0) return null;
+            if (c < 0) return 0;
+            if (disc < 0) return null;
             float t = -b - MathF.Sqrt(disc);
             return t >= 0 ? t : null;
         }
@@ -73,7 +74,7 @@ namespace UnityEngine
 
         internal override float? Enter(Vector2 origin, Vector2 direction)
         {
-            if (Contains(origin)) return null;
+            if (Contains(origin)) return 0;
             float near = 0, far = float.PositiveInfinity;
             float[] o = { origin.x, origin.y }, d = { direction.x, direction.y }, lo = { min.x, min.y }, hi = { max.x, max.y };
             for (int i = 0; i < 2; i++)
@@ -132,7 +133,7 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers) => RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
 
-        // Hits come nearest first; a collider that holds the origin is not hit.
+        // Hits come nearest first; a collider that holds the origin is hit first, at distance 0.
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers)
         {

@@ -24,11 +24,15 @@ public class RuleTests
         Assert.Equal(new[] { seen }, vision.visibleTargets);
     }
 
-    [Fact]
-    public void Vision_DetectedFiresOnceAndLostWhenTheTargetLeaves()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Vision_DetectedFiresOnceAndLostOnceWhenTheTargetLeaves(bool solidBot)
     {
         Scene.New();
-        BotVision2D vision = Level.Eyes(Level.Body("Bot", "Enemy", Vector2.zero), "Player");
+        // A bot with no collider of its own finds nothing at all in its radius once the target leaves.
+        GameObject bot = solidBot ? Level.Body("Bot", "Enemy", Vector2.zero) : new GameObject("Bot");
+        BotVision2D vision = Level.Eyes(bot, "Player");
         Transform target = Level.Body("Target", "Player", new Vector2(3, 0)).transform;
         int detected = 0, lost = 0;
         vision.OnTargetDetected += t => detected++;
@@ -38,6 +42,9 @@ public class RuleTests
         target.position = new Vector3(30, 0);
         Scene.Seconds(0.5f);
         Assert.Equal((1, 1), (detected, lost));
+        target.position = new Vector3(3, 0);
+        Scene.Seconds(0.2f);
+        Assert.Equal((2, 1), (detected, lost));
     }
 
     static BotActions2D PatrolBot(params Vector2[] points)
@@ -72,6 +79,22 @@ public class RuleTests
         }
         Assert.Equal(loop ? new[] { 0, 1, 0 } : new[] { 0, 1 }, visited.GetRange(0, loop ? 3 : visited.Count));
         Assert.Equal(loop, Scene.Get<bool>(actions, "isUsingPatrolPoints"));
+    }
+
+    [Fact]
+    public void Actions_RandomPatrolPointsBehindAWallAreNotPicked()
+    {
+        Scene.New();
+        BotActions2D actions = PatrolBot(new Vector2(3, 0), new Vector2(0, 3));
+        Host.Set(actions, "randomizePatrolPoints", true);
+        Level.Wall(new Vector2(0, 2), new Vector2(8, 0.5f));
+        var targets = new HashSet<Vector2>();
+        for (int i = 0; i < 240; i++)
+        {
+            Host.Step();
+            targets.Add(Scene.Get<Vector2>(actions, "patrolTarget"));
+        }
+        Assert.Equal(new[] { new Vector2(3, 0) }, targets);
     }
 
     [Fact]
@@ -121,11 +144,12 @@ public class RuleTests
     }
 
     [Fact]
-    public void Actions_ABotHeldAgainstAWallEscapes()
+    public void Actions_ABotHeldAgainstAWallEscapesAnOpenWay()
     {
         Scene.New();
-        BotActions2D actions = PatrolBot(new Vector2(4, 0));
-        Level.Wall(new Vector2(1.5f, 0), new Vector2(1, 6));
+        // Behind its forward axis, so backing out is no way out.
+        BotActions2D actions = PatrolBot(new Vector2(-4, 0));
+        Level.Wall(new Vector2(-1.5f, 0), new Vector2(1, 6));
         bool escaping = false;
         for (int i = 0; i < 180 && !escaping; i++)
         {
