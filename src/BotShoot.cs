@@ -323,10 +323,9 @@ public class BotShoot : MonoBehaviour
         if (!canShootThroughWalls)
         {
             Vector2 directionToTarget = (currentTarget.position - transform.position).normalized;
-            float dist = Vector2.Distance(transform.position, currentTarget.position);
             // Only colliders on the "Wall" layer block the line of fire; everything else in
             // between is ignored.
-            RaycastHit2D hit = Physics2D.Raycast(transform.position, directionToTarget, dist, LayerMask.GetMask("Wall"));
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, directionToTarget, distance, LayerMask.GetMask("Wall"));
             if (hit.collider != null)
                 return false;
         }
