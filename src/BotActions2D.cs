@@ -230,7 +230,7 @@ public class BotActions2D : MonoBehaviour
         // bot chasing some other visible target still records the player.
         if (player != null && Vector2.Distance(transform.position, player.position) <= chaseDistance)
         {
-            rememberedPlayerPosition = (Vector2)player.position;
+            rememberedPlayerPosition = player.position;
             // Each sighting resets the countdown, so memory lasts rememberDuration seconds after
             // the player was last in range, e.g. 5 s by default.
             rememberTimer = rememberDuration;
@@ -336,7 +336,7 @@ public class BotActions2D : MonoBehaviour
         Debug.LogWarning($"⚠️ Не найдена валидная точка за {maxAttempts} попыток! Использую текущую позицию.");
         // If both passes fail the target is the current position, so Patrol reaches it at once and
         // waits before trying again.
-        return (Vector2)transform.position;
+        return transform.position;
     }
 
     private List<Vector2> GetVisiblePatrolPoints()

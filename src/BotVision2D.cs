@@ -264,7 +264,7 @@ public class BotVision2D : MonoBehaviour
         for (int i = 0; i <= segments; i++)
         {
             float currentAngle = -angle / 2 + i * angleStep;
-            Vector2 currentDir = Quaternion.Euler(0, 0, currentAngle) * (Vector3)direction;
+            Vector2 currentDir = Quaternion.Euler(0, 0, currentAngle) * direction;
             Vector2 currentPoint = center + currentDir * radius;
 
             // The first point only seeds previousPoint; lines start from the second point so none
